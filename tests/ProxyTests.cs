@@ -82,15 +82,18 @@ namespace Subassembly.Tests
         }
 
         [Fact]
-        public void ProxyWithoutTemplateLoadsNothing()
+        public void ProxyWithoutTemplateIsLoadedAsItIs()
         {
             Start();
             File.Delete(_templateFile);
 
             var (exitCode, output) = Start();
 
-            Assert.NotEqual(0, exitCode);
-            Assert.DoesNotContain(Line, output);
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Draw" + Line, output);
+
+            File.Delete(_dllFile);
+            Assert.NotEqual(0, Start().exitCode);
         }
     }
 }

@@ -39,6 +39,7 @@ namespace Subassembly
                 }
                 else
                 {
+                    InitializeMethods(dllFile);
                     return;
                 }
             }
