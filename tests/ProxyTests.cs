@@ -7,7 +7,7 @@ namespace Subassembly.Tests
 {
     public class ProxyTests : IDisposable
     {
-        private const string Line = " V3OACBasicFloodDefenceWall 6377ade632ea47089c4da39f5f80b4be.xaml 11.0.584.0";
+        private const string LineAfterMethodName = " V3OACBasicFloodDefenceWall 6377ade632ea47089c4da39f5f80b4be.xaml 11.0.584.0";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly string _dllFile;
         private readonly string _templateFile;
@@ -53,7 +53,7 @@ namespace Subassembly.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Equal(new[] { "GetLogicalNames", "GetInputParameters", "GetOutputParameters", "Draw" },
-                output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries), (method, line) => line == method + Line);
+                output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries), (method, line) => line == method + LineAfterMethodName);
             Assert.True(File.Exists(_dllFile));
         }
 
@@ -64,7 +64,7 @@ namespace Subassembly.Tests
             File.WriteAllText(_templateFile, File.ReadAllText(_templateFile).Replace("%Version_Proxy%", "changed"));
 
             File.SetLastWriteTime(_templateFile, File.GetLastWriteTime(_dllFile).AddHours(-1));
-            Assert.Contains("Draw" + Line, Start().output);
+            Assert.Contains("Draw" + LineAfterMethodName, Start().output);
 
             File.SetLastWriteTime(_templateFile, File.GetLastWriteTime(_dllFile).AddHours(1));
             Assert.Contains("Draw V3OACBasicFloodDefenceWall 6377ade632ea47089c4da39f5f80b4be.xaml changed", Start().output);
@@ -90,7 +90,7 @@ namespace Subassembly.Tests
             var (exitCode, output) = Start();
 
             Assert.Equal(0, exitCode);
-            Assert.Contains("Draw" + Line, output);
+            Assert.Contains("Draw" + LineAfterMethodName, output);
 
             File.Delete(_dllFile);
             Assert.NotEqual(0, Start().exitCode);
